@@ -68,5 +68,55 @@ namespace Quanotra.Tests
                 Assert.True(aDoua.IsRunning);
             }
         }
+
+        [Fact]
+        public void TestComm_AdevaratDoarCuPortInSetari()
+        {
+            ScrieSetari("COM1", "");
+            QuanotraDrv drv = new QuanotraDrv();
+            drv.IncarcaSetari();
+            Assert.True(drv.TestComm());
+
+            ScrieSetari("", "");
+            drv.IncarcaSetari();
+            Assert.False(drv.TestComm());
+        }
+
+        [Fact]
+        public void GetIdSerial_DaSeriaFiscalaACasei()
+        {
+            ScrieSetari("COM1", "");
+            QuanotraDrv drv = new QuanotraDrv();
+            drv.IncarcaSetari();
+
+            Environment.SetEnvironmentVariable("PP7DEVICE_SERIAL", "AB12345678");
+            try
+            {
+                Assert.Equal("AB12345678", drv.GetIdSerial());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PP7DEVICE_SERIAL", null);
+            }
+        }
+
+        [Fact]
+        public void TrimiteComenzi_FaraLicentaNuTrimiteComenzile()
+        {
+            string jurnal = Path.Combine(folder, "pp7device.journal");
+            File.Delete(jurnal);
+            Environment.SetEnvironmentVariable("PP7DEVICE_JOURNAL", jurnal);
+
+            ScrieSetari("COM1", "");
+            QuanotraDrv drv = new QuanotraDrv();
+            drv.IncarcaSetari();
+            drv.Fisier = Path.Combine(folder, "cashfile.inp");
+            File.WriteAllText(drv.Fisier, "S;Paine;1;2.50;1\nP;0;250\nX;\n");
+            drv.AddFisierLaComenzi();
+
+            drv.TrimiteComenzi();
+
+            Assert.Equal(new[] { "17;" }, File.ReadAllLines(jurnal));
+        }
     }
 }
