@@ -208,18 +208,23 @@ namespace Quanotra
             {
                 setari.LoadFrom("setari.ini");
 
-                setari.Dictionar.TryGetValue("Port", out comPort);
+                if (setari.Dictionar.ContainsKey("Port"))
+                    comPort = setari.Dictionar["Port"];
 
                 string timeoutstr = "9600";
-                setari.Dictionar.TryGetValue("Viteza", out timeoutstr);
+                if (setari.Dictionar.ContainsKey("Viteza"))
+                    timeoutstr = setari.Dictionar["Viteza"];
                 int.TryParse(timeoutstr, out viteza);
 
                 string vitezastr = "4000";
-                setari.Dictionar.TryGetValue("Timeout", out vitezastr);
+                if (setari.Dictionar.ContainsKey("Timeout"))
+                    vitezastr = setari.Dictionar["Timeout"];
                 int.TryParse(vitezastr, out timeout);
 
-                setari.Dictionar.TryGetValue("Identificator", out identificator);
-                setari.Dictionar.TryGetValue("Parola", out parola);
+                if (setari.Dictionar.ContainsKey("Identificator"))
+                    identificator = setari.Dictionar["Identificator"];
+                if (setari.Dictionar.ContainsKey("Parola"))
+                    parola = setari.Dictionar["Parola"];
                 setari.Dictionar.TryGetValue("Licenta", out licenta);
             }
             catch (Exception)

@@ -25,6 +25,12 @@ namespace Quanotra.Tests
             Assert.Equal(19200, drv.Viteza);
             Assert.Equal("ABC", drv.Licenta);
 
+            File.WriteAllText(Path.Combine(folder, "setari.ini"), "Licenta=ABC\n");
+            drv = new QuanotraDrv();
+            Assert.True(drv.IncarcaSetari());
+            Assert.Equal("COM1", drv.ComPort);
+            Assert.Equal(9600, drv.Viteza);
+
             File.Delete(Path.Combine(folder, "setari.ini"));
             Assert.False(new QuanotraDrv().IncarcaSetari());
         }
