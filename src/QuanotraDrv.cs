@@ -276,6 +276,8 @@ namespace Quanotra
                     else
                         reusit = false;
                 }
+
+                QuanotraDrv.__Close();
             }
             catch (Exception e)
             {
@@ -318,10 +320,12 @@ namespace Quanotra
                     else
                     {
                         codseriefarabliste = txtResp.Substring(4, 10);
+                        QuanotraDrv.__Close();
                         return codseriefarabliste;
                     }
                 }
 
+                QuanotraDrv.__Close();
             }
             catch (Exception e)
             {
@@ -920,12 +924,15 @@ namespace Quanotra
                 catch (Exception e)
                 {
                     LogError("Err", e.Message);
+                    success = 0;
                 }
                 finally
                 {
                     QuanotraDrv.__Close();
                 }
             }
+            else
+                QuanotraDrv.__Close();
 
             return success;
         }

@@ -42,10 +42,15 @@ namespace Quanotra
                     running = true;
                 }
             }
+            catch (UnauthorizedAccessException)
+            {
+                // The event exists, created by another copy under other access rights.
+                running = true;
+            }
             catch
             {
-                // When the first attempt throws, IsRunning stays false; this retry only tries to
-                // hold the event.
+                // When the first attempt throws otherwise, IsRunning stays false; this retry only
+                // tries to hold the event.
                 try
                 {
                     e = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
