@@ -211,15 +211,15 @@ namespace Quanotra
                 if (setari.Dictionar.ContainsKey("Port"))
                     comPort = setari.Dictionar["Port"];
 
-                string timeoutstr = "9600";
+                string vitezastr = "9600";
                 if (setari.Dictionar.ContainsKey("Viteza"))
-                    timeoutstr = setari.Dictionar["Viteza"];
-                int.TryParse(timeoutstr, out viteza);
+                    vitezastr = setari.Dictionar["Viteza"];
+                int.TryParse(vitezastr, out viteza);
 
-                string vitezastr = "4000";
+                string timeoutstr = "4000";
                 if (setari.Dictionar.ContainsKey("Timeout"))
-                    vitezastr = setari.Dictionar["Timeout"];
-                int.TryParse(vitezastr, out timeout);
+                    timeoutstr = setari.Dictionar["Timeout"];
+                int.TryParse(timeoutstr, out timeout);
 
                 if (setari.Dictionar.ContainsKey("Identificator"))
                     identificator = setari.Dictionar["Identificator"];
