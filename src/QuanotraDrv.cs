@@ -291,7 +291,7 @@ namespace Quanotra
 
         public string GetIdSerial()
         {
-            string codseriefarabliste = "";
+            string codSerie = "";
             try
             {
                 QuanotraDrv.__Config(timeout, nrIncercari, viteza, comPort);
@@ -300,14 +300,14 @@ namespace Quanotra
 
                 if (QuanotraDrv.__Active())
                 {
-                    Byte[] dataARlua = new byte[512];
+                    Byte[] dateRaspuns = new byte[512];
 
-                    int success = QuanotraDrv.__Execute(17, 0, "", dataARlua);
+                    int success = QuanotraDrv.__Execute(17, 0, "", dateRaspuns);
 
                     if (success != 1)
                         LogError("", "Info request - " + success.ToString());
 
-                    string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                    string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                     if (txtResp.StartsWith("E"))
                     {
@@ -319,9 +319,9 @@ namespace Quanotra
                     }
                     else
                     {
-                        codseriefarabliste = txtResp.Substring(4, 10);
+                        codSerie = txtResp.Substring(4, 10);
                         QuanotraDrv.__Close();
-                        return codseriefarabliste;
+                        return codSerie;
                     }
                 }
 
@@ -332,7 +332,7 @@ namespace Quanotra
                 MessageBox.Show ( e.Message);
                 return "";
             }
-            return codseriefarabliste;
+            return codSerie;
         }
 
         public int TrimiteComenzi()
@@ -353,15 +353,15 @@ namespace Quanotra
 
             if (activ)
             {
-                byte[] dataARlua = new byte[512];
+                byte[] dateRaspuns = new byte[512];
 
-                success = QuanotraDrv.__Execute(17, 0, "", dataARlua);
+                success = QuanotraDrv.__Execute(17, 0, "", dateRaspuns);
                 if (success != 1)
                     LogError(operation, "Info request - " + success.ToString());
 
                 if (success == 1)
                 {
-                    string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                    string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                     if (txtResp.StartsWith("E"))
                     {
@@ -488,15 +488,15 @@ namespace Quanotra
 
                                 string comandaQuanotra = cant + pret + sectie + numeProduc + "0000000000000";
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
 
-                                success = QuanotraDrv.__Execute(8, comandaQuanotra.Length, comandaQuanotra, dataARlua);
+                                success = QuanotraDrv.__Execute(8, comandaQuanotra.Length, comandaQuanotra, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Sale fail - " + success.ToString());
                                 else
                                     nrCom++;
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -575,15 +575,15 @@ namespace Quanotra
 
                                 string comandaQuanotra = cant + pret + sectie + numeProduc + "0000000000000";
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
 
-                                success = QuanotraDrv.__Execute(9, comandaQuanotra.Length, comandaQuanotra, dataARlua);
+                                success = QuanotraDrv.__Execute(9, comandaQuanotra.Length, comandaQuanotra, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Sale fail - " + success.ToString());
                                 else
                                     nrCom++;
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -642,14 +642,14 @@ namespace Quanotra
 
                             if (conversie)
                             {
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
                                 string discQuanotra = discType + discount + "discount                        ";
 
-                                success = QuanotraDrv.__Execute(10, discQuanotra.Length, discQuanotra, dataARlua);
+                                success = QuanotraDrv.__Execute(10, discQuanotra.Length, discQuanotra, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Discount fail - " + success.ToString());
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -688,14 +688,14 @@ namespace Quanotra
                                 while (amount.Length < 10)
                                     amount = " " + amount;
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
                                 amount = "0" + amount;
 
-                                success = QuanotraDrv.__Execute(79, amount.Length, amount, dataARlua);
+                                success = QuanotraDrv.__Execute(79, amount.Length, amount, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "DV fail - " + success.ToString());
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -709,9 +709,9 @@ namespace Quanotra
                         }
                         else if (comanda.StartsWith("ST;"))
                         {
-                            byte[] dataARlua = new byte[512];
+                            byte[] dateRaspuns = new byte[512];
 
-                            success = QuanotraDrv.__Execute(16, 0, "", dataARlua);
+                            success = QuanotraDrv.__Execute(16, 0, "", dateRaspuns);
                             if (success != 1)
                                 LogError(operation, "Subtotal fail - " + success.ToString());
                         }
@@ -751,17 +751,17 @@ namespace Quanotra
                                 while (amount.Length < 11)
                                     amount = " " + amount;
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
 
                                 string paymQuanotra = tipP.ToString() + amount;
 
                                 System.Threading.Thread.Sleep(100);
 
-                                success = QuanotraDrv.__Execute(11, paymQuanotra.Length, paymQuanotra, dataARlua);
+                                success = QuanotraDrv.__Execute(11, paymQuanotra.Length, paymQuanotra, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Payment fail - " + success.ToString());
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -799,13 +799,13 @@ namespace Quanotra
                                 while (amount.Length < 10)
                                     amount = " " + amount;
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
 
-                                success = QuanotraDrv.__Execute(13, amount.Length, amount, dataARlua);
+                                success = QuanotraDrv.__Execute(13, amount.Length, amount, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Cash entry fail - " + success.ToString());
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -843,13 +843,13 @@ namespace Quanotra
                                 while (amount.Length < 10)
                                     amount = " " + amount;
 
-                                byte[] dataARlua = new byte[255];
+                                byte[] dateRaspuns = new byte[255];
 
-                                success = QuanotraDrv.__Execute(14, amount.Length, amount, dataARlua);
+                                success = QuanotraDrv.__Execute(14, amount.Length, amount, dateRaspuns);
                                 if (success != 1)
                                     LogError(operation, "Cash entry fail - " + success.ToString());
 
-                                string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                                string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                                 if (txtResp.StartsWith("E"))
                                 {
@@ -864,29 +864,29 @@ namespace Quanotra
                         else if (comanda.StartsWith("F;"))
                         {
 
-                            byte[] dataARlua = new byte[255];
+                            byte[] dateRaspuns = new byte[255];
 
                             string paymQuanotra = "0           ";
 
                             System.Threading.Thread.Sleep(500);
 
-                            success = QuanotraDrv.__Execute(11, paymQuanotra.Length, paymQuanotra, dataARlua);
+                            success = QuanotraDrv.__Execute(11, paymQuanotra.Length, paymQuanotra, dateRaspuns);
                             if (success != 1)
                                 LogError(operation, "Close fail - " + success.ToString());
                         }
                         else if (comanda.StartsWith("X;"))
                         {
-                            byte[] dataARlua = new byte[512];
+                            byte[] dateRaspuns = new byte[512];
 
-                            success = QuanotraDrv.__Execute(4, 0, "", dataARlua);
+                            success = QuanotraDrv.__Execute(4, 0, "", dateRaspuns);
                             if (success != 1)
                                 LogError(operation, "Report X fail - " + success.ToString());
                         }
                         else if (comanda.StartsWith("Z;"))
                         {
-                            byte[] dataARlua = new byte[512];
+                            byte[] dateRaspuns = new byte[512];
 
-                            success = QuanotraDrv.__Execute(5, 0, "", dataARlua);
+                            success = QuanotraDrv.__Execute(5, 0, "", dateRaspuns);
                             if (success != 1)
                                 LogError(operation, "Report Z fail - " + success.ToString());
 
@@ -905,10 +905,10 @@ namespace Quanotra
                             while (footer.Length < 32)
                                 footer += " ";
 
-                            byte[] dataARlua = new byte[512];
+                            byte[] dateRaspuns = new byte[512];
 
-                            success = QuanotraDrv.__Execute(70, footer.Length, footer, dataARlua);
-                            string txtResp = System.Text.Encoding.UTF8.GetString(dataARlua);
+                            success = QuanotraDrv.__Execute(70, footer.Length, footer, dateRaspuns);
+                            string txtResp = System.Text.Encoding.UTF8.GetString(dateRaspuns);
 
                             if (txtResp.StartsWith("E"))
                             {
