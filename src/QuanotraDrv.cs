@@ -719,10 +719,10 @@ namespace Quanotra
                         {
                             operation = "P";
 
-                            string[] discData = comanda.Split(SplitChars);
-                            string tip = discData[1];
+                            string[] paymData = comanda.Split(SplitChars);
+                            string tip = paymData[1];
 
-                            string amount = discData[2];
+                            string amount = paymData[2];
                             int tipP = 0;
                             double amntP = 0.0;
 
@@ -777,21 +777,21 @@ namespace Quanotra
                         {
                             operation = "I";
 
-                            string[] discData = comanda.Split(SplitChars);
-                            string amount = discData[1];
+                            string[] cashData = comanda.Split(SplitChars);
+                            string amount = cashData[1];
 
-                            double discAmmount = 0.0;
+                            double cashAmount = 0.0;
 
                             bool conversie = true;
 
                             if (conversie)
                             {
-                                conversie = Double.TryParse(amount, out discAmmount);
+                                conversie = Double.TryParse(amount, out cashAmount);
 
                                 if (!conversie)
                                     LogError(operation, "Cash entry ammount in incorrect format");
                                 else
-                                    discAmmount /= 100;
+                                    cashAmount /= 100;
                             }
 
                             if (conversie)
@@ -821,21 +821,21 @@ namespace Quanotra
                         {
                             operation = "O";
 
-                            string[] discData = comanda.Split(SplitChars);
-                            string amount = discData[1];
+                            string[] cashData = comanda.Split(SplitChars);
+                            string amount = cashData[1];
 
-                            double discAmmount = 0.0;
+                            double cashAmount = 0.0;
 
                             bool conversie = true;
 
                             if (conversie)
                             {
-                                conversie = Double.TryParse(amount, out discAmmount);
+                                conversie = Double.TryParse(amount, out cashAmount);
 
                                 if (!conversie)
                                     LogError(operation, "Cash entry ammount in incorrect format");
                                 else
-                                    discAmmount /= 100;
+                                    cashAmount /= 100;
                             }
 
                             if (conversie)
