@@ -7,7 +7,7 @@ namespace Quanotra
     {
         public const uint MessageID = 0x7f58;
 
-        private EventWaitHandle e;
+        private EventWaitHandle eventHandle;
         private bool running;
         private string windowText="";
 
@@ -23,7 +23,7 @@ namespace Quanotra
         }
 
         /// <summary>
-        /// Construinte using an event name
+        /// Constructor using an event name
         /// </summary>
         public QuanotraInstance(string eventName, string windowText)
         {
@@ -32,12 +32,12 @@ namespace Quanotra
                 
                 this.windowText = windowText;
 
-                bool cra;
+                bool createdNew;
                 // The out flag is false when an event with this name already exists, which is how
                 // a second copy detects the first; the event is never signalled, only its
                 // existence matters.
-                e = new EventWaitHandle(false, EventResetMode.ManualReset, eventName, out cra);
-                if (!cra)
+                eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName, out createdNew);
+                if (!createdNew)
                 {
                     running = true;
                 }
@@ -53,7 +53,7 @@ namespace Quanotra
                 // tries to hold the event.
                 try
                 {
-                    e = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
+                    eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 }
                 catch
                 {
@@ -87,10 +87,10 @@ namespace Quanotra
         {
             try
             {
-                if (e != null)
+                if (eventHandle != null)
                 {
                     // Closing drops this process's hold on the shared event.
-                    e.Close();
+                    eventHandle.Close();
                 }
             }
             catch
