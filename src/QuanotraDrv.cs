@@ -19,22 +19,22 @@ namespace Quanotra
     [ComVisible(true)]
     public class QuanotraDrv
     {
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern bool __Active();
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern void __Close();
 
         private const string DLLfile = "pp7device.dll";
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern void __Config(Int32 TimeOut, Int32 RetryCount, Int32 BaudRate, string CommName);
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern Int32 __DownLoadDepartment(string filename);
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern Int32 __Execute(Int32 Id, Int32 Count, string txt, Byte[] receivetxt);
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern void __Open();
 
-        [DllImportAttribute("pp7device.dll")]//Declarare functie din dll
+        [DllImportAttribute(DLLfile)]//Declarare functie din dll
         public static extern bool __Testcommunication();
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
