@@ -194,9 +194,7 @@ namespace Quanotra
 
         public static string GetProcessFolder()
         {
-            string folder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-
-            return folder;
+            return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
 
 
@@ -251,7 +249,7 @@ namespace Quanotra
 
                 lines.Add(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + " - " + operatie + " -> " + eroare);
 
-                File.AppendAllLines(inLocatie, lines.ToArray());
+                File.AppendAllLines(inLocatie, lines);
             }
             catch (Exception e)
             {
@@ -271,10 +269,7 @@ namespace Quanotra
                 reusit = QuanotraDrv.__Active();
                 if (reusit)
                 {
-                    if (QuanotraDrv.__Testcommunication() == true)
-                        reusit = true;
-                    else
-                        reusit = false;
+                    reusit = QuanotraDrv.__Testcommunication();
                 }
 
                 QuanotraDrv.__Close();
