@@ -315,8 +315,6 @@ namespace Quanotra
                     else
                     {
                         codSerie = txtResp.Substring(4, 10);
-                        QuanotraDrv.__Close();
-                        return codSerie;
                     }
                 }
 
@@ -921,13 +919,9 @@ namespace Quanotra
                     LogError("Err", e.Message);
                     success = 0;
                 }
-                finally
-                {
-                    QuanotraDrv.__Close();
-                }
             }
-            else
-                QuanotraDrv.__Close();
+
+            QuanotraDrv.__Close();
 
             return success;
         }
